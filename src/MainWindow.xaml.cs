@@ -511,7 +511,7 @@ namespace Deliveries.DualBrowserWPF
 			string sRet = "";
 			try
 			{
-				sRet = lsArg.Split(Convert.ToChar("="))[1];
+				sRet = lsArg.Split(new char[] { Convert.ToChar("=") }, 2)[1];
 			}
 			catch { }
 			return sRet;
