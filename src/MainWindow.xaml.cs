@@ -165,7 +165,7 @@ namespace Deliveries.DualBrowserWPF
 			else
 			{
 				MessageBox.Show("Another instance of this tool is already running. Exiting now.");
-				Close();
+				Environment.Exit(0);
 			}
 		}
 
@@ -236,12 +236,12 @@ namespace Deliveries.DualBrowserWPF
 			if (gl_IsWebView) res = wv_ExecuteScriptSync(code);
 			else res = (String)this.webBrowser1.InvokeScript("dualBrowserExecuteJSCode", new object[] { code });
 			if (res == null) res = "";
-			return res.Replace("\"", "");
+			return gl_IsWebView && res.StartsWith("\"") ? JsonConvert.DeserializeObject<String>(res) : res;
 		}
 		public String callJS(String fct, String data)
 		{
-			data = data.Replace("'", "\\'");
-			return executeJS(fct + "('" + data + "')");
+			data = JsonConvert.SerializeObject(data);
+			return executeJS(fct + "(" + data + ")");
 		}
 		public String getHtml(String elementId)
 		{
@@ -250,7 +250,7 @@ namespace Deliveries.DualBrowserWPF
 		}
 		public String setHtml(String elementId, String html)
 		{
-			String code = "document.getElementById('" + elementId + "').innerHTML='" + html + "'";
+			String code = "document.getElementById('" + elementId + "').innerHTML=" + JsonConvert.SerializeObject(html);
 			return executeJS(code);
 		}
 		public String getVal(String elementId)
@@ -260,7 +260,7 @@ namespace Deliveries.DualBrowserWPF
 		}
 		public String setVal(String elementId, String val)
 		{
-			String code = "document.getElementById('" + elementId + "').value='" + val + "'";
+			String code = "document.getElementById('" + elementId + "').value=" + JsonConvert.SerializeObject(val);
 			return executeJS(code);
 		}
 
@@ -360,6 +360,11 @@ namespace Deliveries.DualBrowserWPF
 			String appZipFile = gl_TempDir + "\\" + Path.GetFileName(appUrl);
 			String appZipFilenameWo = Path.GetFileNameWithoutExtension(appUrl);
 			String dllFile = gl_TempDir + "\\" + appZipFilenameWo + "\\" + appDll;
+			if (!Path.GetFullPath(dllFile).StartsWith(Path.GetFullPath(gl_TempDir) + "\\" + appZipFilenameWo + "\\", StringComparison.OrdinalIgnoreCase))
+			{
+				callJS(jsCallback, "ERROR: loading dll '" + dllFile + "'");
+				return;
+			}
 
 			if (!File.Exists(dllFile))
 			{
@@ -368,7 +373,16 @@ namespace Deliveries.DualBrowserWPF
 				client.DownloadFileCompleted += (sender, e) =>
 				{
 					client.Dispose();
-					ZipFile.ExtractToDirectory(appZipFile, gl_TempDir);
+					try
+					{
+						if (e.Error != null) throw e.Error;
+						ZipFile.ExtractToDirectory(appZipFile, gl_TempDir);
+					}
+					catch (Exception)
+					{
+						callJS(jsCallback, "ERROR: loading app '" + appUrl + "'");
+						return;
+					}
 					createAppDll(dllFile, jsCallback);
 				};
 				client.DownloadFileAsync(new Uri(appUrl), appZipFile);
@@ -431,7 +445,8 @@ namespace Deliveries.DualBrowserWPF
 			}
 			while (gl_threadCommands.Count != 0)
 			{
-				String cmd = gl_threadCommands.Dequeue();
+				String cmd;
+				lock (gl_threadCommands) cmd = gl_threadCommands.Dequeue();
 				executeJS(cmd);
 			}
 		}
@@ -460,7 +475,7 @@ namespace Deliveries.DualBrowserWPF
 		{
 			try
 			{
-				gl_threadCommands.Enqueue(cmd);
+				lock (gl_threadCommands) gl_threadCommands.Enqueue(cmd);
 			}
 			catch { }
 		}
@@ -539,6 +554,8 @@ namespace Deliveries.DualBrowserWPF
 						}
 					}
 				}
+				moc.Dispose();
+				mos.Dispose();
 
 				RegistryKey key = null;
 				string keyPath = @".DEFAULT\Control Panel\Desktop";
@@ -555,6 +572,7 @@ namespace Deliveries.DualBrowserWPF
 							sRet = convresult.ToString();
 						}
 					}
+					key.Close();
 				}
 				return sRet;
 			}
