@@ -484,9 +484,9 @@ namespace Deliveries.DualBrowserWPF
 		{
 			try
 			{
-				var assembty = Assembly.GetExecutingAssembly();
-				resourceName = assembty.GetManifestResourceNames().Single(str => str.EndsWith(resourceName));
-				using (var resource = assembty.GetManifestResourceStream(resourceName))
+				var assembly = Assembly.GetExecutingAssembly();
+				resourceName = assembly.GetManifestResourceNames().Single(str => str.EndsWith(resourceName));
+				using (var resource = assembly.GetManifestResourceStream(resourceName))
 				{
 					using (var file = new FileStream(fileName, FileMode.Create, FileAccess.Write))
 					{
